@@ -248,14 +248,14 @@ namespace DeviceConnector
                 else
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("Cant find iTunesMobileDeviceDllPath.");
-                    result = AppleStatusEnum.iMobieDllLose;
+                    result = AppleStatusEnum.calriVioDllLose;
                 }
 
             }
             else
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Util.GetAppleDllPath method return false.");
-                result = AppleStatusEnum.iMobieDllLose;
+                result = AppleStatusEnum.calriVioDllLose;
             }
 
             string windowStoreItunes = "";
