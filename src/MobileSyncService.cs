@@ -116,7 +116,6 @@ namespace DeviceConnector
             {
                 MobileSyncStatus = false;
             }
-            MobileSyncStatus = true;
         }
 
         /// <summary>
