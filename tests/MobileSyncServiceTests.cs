@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace DeviceConnector.Tests
