@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace DeviceConnector.Tests
@@ -42,10 +41,10 @@ namespace DeviceConnector.Tests
         /// </summary>
         public void WriteReplies(string service, params object[] replies)
         {
-            Directory.CreateDirectory(Path.Combine(_path, service));
+            Directory.CreateDirectory(File(service));
             for (int i = 0; i < replies.Length; i++)
             {
-                System.IO.File.WriteAllText(Path.Combine(Path.Combine(_path, service), (i + 1) + ".plist"), PListReadWrite.writeXml(replies[i]));
+                System.IO.File.WriteAllText(Path.Combine(File(service), (i + 1) + ".plist"), PListReadWrite.writeXml(replies[i]));
             }
         }
 
@@ -54,7 +53,7 @@ namespace DeviceConnector.Tests
         /// </summary>
         public List<object> Sent(string service)
         {
-            byte[] sent = System.IO.File.ReadAllBytes(Path.Combine(Path.Combine(_path, service), "sent"));
+            byte[] sent = System.IO.File.ReadAllBytes(Path.Combine(File(service), "sent"));
             List<object> messages = new List<object>();
             int offset = 0;
             while (offset < sent.Length)
