@@ -57,7 +57,18 @@ namespace DeviceConnector
             if (plistReplyLength > 0)
             {
                 replyResult = new byte[plistReplyLength];
-                havingReceivedByteCount = (int)AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, replyResult, plistReplyLength);
+                // A long reply comes over several receives; a receive of zero or less ends it short.
+                byte[] part = new byte[plistReplyLength];
+                while (havingReceivedByteCount < plistReplyLength)
+                {
+                    int partLength = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, part, plistReplyLength - havingReceivedByteCount);
+                    if (partLength <= 0)
+                    {
+                        break;
+                    }
+                    Array.Copy(part, 0, replyResult, havingReceivedByteCount, partLength);
+                    havingReceivedByteCount += partLength;
+                }
             }
 
             if (havingReceivedByteCount == plistReplyLength)

@@ -316,7 +316,10 @@ namespace DeviceConnector
                 }
                 try
                 {
-                    windowStoreItunes = GetiTunesPath(Microsoft.Win32.Registry.Users.OpenSubKey(skn), 0, out isFind);
+                    using (RegistryKey userKey = Microsoft.Win32.Registry.Users.OpenSubKey(skn))
+                    {
+                        windowStoreItunes = GetiTunesPath(userKey, 0, out isFind);
+                    }
                 }
                 catch
                 {
@@ -343,6 +346,7 @@ namespace DeviceConnector
                         windowStoreItunes = value.ToString();
                         isFind = true;
                     } 
+                    itunesKey.Close();
                 } 
             }
             return windowStoreItunes;

@@ -22,10 +22,9 @@ namespace DeviceConnector
         {
             get
             {
-                // DeviceUuid must have at least 16 characters, or Substring throws
-                // ArgumentOutOfRangeException. A 40-character UUID yields its first 16 characters
-                // in upper case.
-                return this.DeviceUuid.Substring(0, 16).ToUpper();
+                // A 40-character UUID yields its first 16 characters in upper case; a shorter or
+                // unset one yields all it has.
+                return this.DeviceUuid.Substring(0, Math.Min(16, this.DeviceUuid.Length)).ToUpper();
             }
         }
         public string DeviceName

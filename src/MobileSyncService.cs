@@ -132,6 +132,7 @@ namespace DeviceConnector
                 if (socket_fd != 0)
                 {
                     AppleMobileDeviceAPI.CFRelease(socket_fd);
+                    socket_fd = 0;
                 }
 
                 AppleMobileDeviceAPI.AMDeviceStopSession(deviceHanlde);
@@ -157,6 +158,7 @@ namespace DeviceConnector
                 if (socket_fd != 0)
                 {
                     AppleMobileDeviceAPI.CFRelease(socket_fd);
+                    socket_fd = 0;
                 }
 
                 return false;
@@ -232,7 +234,7 @@ namespace DeviceConnector
 
         /// <summary>
         /// Replies to steps one to three are not checked. Step four resends the acknowledge until a
-        /// reply shows it is done.
+        /// reply shows it is done, or no reply comes.
         /// </summary>
         public List<object> StartInsertSessionWithDomain(string domainName, string anchor)
         {
@@ -260,14 +262,18 @@ namespace DeviceConnector
                 {
                     foreach (Object obj in tmpReply)
                     {
-                        // The loop exits only when a top-level element of the reply is the boolean
-                        // false. Nested lists are not searched, and a null (unparsed) reply just
-                        // sends again.
+                        // The loop exits when a top-level element of the reply is the boolean
+                        // false. Nested lists are not searched.
                         if (typeof(bool).IsAssignableFrom(obj.GetType()) && (bool)obj == false)
                         {
                             bFinished = true;
                         }
                     }
+                }
+                else
+                {
+                    // No reply (the device is gone or its reply did not parse): stop waiting.
+                    bFinished = true;
                 }
             }
 
@@ -318,6 +324,10 @@ namespace DeviceConnector
                             bFinished = true;
                     }
                 }
+                else
+                {
+                    bFinished = true;
+                }
             }
 
             //第五步
@@ -360,6 +370,10 @@ namespace DeviceConnector
                         if (typeof(bool).IsAssignableFrom(obj.GetType()) && (bool)obj == false)
                             bFinished = true;
                     }
+                }
+                else
+                {
+                    bFinished = true;
                 }
             }
 

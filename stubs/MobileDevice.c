@@ -9,7 +9,8 @@
  *   apps.plist             the installed apps (AMDeviceLookupApplications)
  *   <service name>/        one folder for each service the device offers; 1.plist, 2.plist, ...
  *                          in it are the replies the service sends, in order, and "sent" gets
- *                          what the library sends on its connection
+ *                          what the library sends on its connection; a receive hands over
+ *                          at most 16 KiB
  *   ecid, producttype      decimal numbers for the restorable-device calls
  *   state                  0 DFU, 1 recovery, 2 restore OS, 3 normal (the default)
  */
@@ -21,6 +22,7 @@
 
 #define STUB_ERROR (-1) /* any nonzero result is a failure to the library */
 #define MAX_CONNECTIONS 64
+#define MAX_RECEIVE 16384 /* a device's connection hands over at most one 16 KiB record a receive */
 
 enum { STATE_DFU = 0, STATE_RECOVERY = 1, STATE_RESTORE = 2, STATE_NORMAL = 3 };
 
@@ -292,6 +294,8 @@ int AMDServiceConnectionReceive(int handle, unsigned char *buffer, int length)
     count = conn->length - conn->position;
     if (count > (size_t)length)
         count = length;
+    if (count > MAX_RECEIVE)
+        count = MAX_RECEIVE;
     memcpy(buffer, conn->replies + conn->position, count);
     conn->position += count;
     return (int)count;

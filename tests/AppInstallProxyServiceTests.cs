@@ -62,6 +62,18 @@ namespace DeviceConnector.Tests
         }
 
         [Fact]
+        public void ReplyLargerThanOneReceiveIsReadWhole()
+        {
+            using (DeviceFolder device = new DeviceFolder())
+            {
+                device.WriteReplies(Service, Batch(App("User", "com.example.long", new string('x', 40000))));
+
+                Dictionary<string, object> apps = new AppInstallProxyService(new iPhone()).GetAppDetailInfo();
+                Assert.Equal(new string[] { "com.example.long" }, new List<string>(apps.Keys).ToArray());
+            }
+        }
+
+        [Fact]
         public void DeviceWithoutTheServiceIsNotConnected()
         {
             using (DeviceFolder device = new DeviceFolder())

@@ -62,8 +62,10 @@ namespace DeviceConnector.Tests
             info.DeviceUuid = "0123456789abcdef0123456789abcdef01234567";
             Assert.Equal("0123456789ABCDEF", info.FirewireId);
 
+            // A shorter or unset UUID gives what there is.
             info.DeviceUuid = "0123456789abcde";
-            Assert.Throws<ArgumentOutOfRangeException>(delegate { string id = info.FirewireId; });
+            Assert.Equal("0123456789ABCDE", info.FirewireId);
+            Assert.Equal("", new iPhoneBaseInfo().FirewireId);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace DeviceConnector.Tests
@@ -98,6 +99,41 @@ namespace DeviceConnector.Tests
                 reply = sync.StartInsertSessionWithDomain("com.apple.Contacts", "anchor");
                 Assert.Equal(new object[] { "DLMessagePing", "pong" }, reply.ToArray());
                 Assert.Equal(6, device.Sent(Service).Count);
+            }
+        }
+
+        /// <summary>
+        /// Runs a session on its own thread; false when it has not ended within ten seconds.
+        /// </summary>
+        private static bool EndsInTime(ThreadStart session)
+        {
+            Thread thread = new Thread(session);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread.Join(10000);
+        }
+
+        [Fact]
+        public void SessionsStopWaitingWhenTheDeviceStopsReplying()
+        {
+            using (DeviceFolder device = new DeviceFolder())
+            {
+                device.WriteReplies(Service, Reply("DLMessageVersionExchange"), Reply("SDMessageSyncDataClassWithDevice"), Reply("SDMessageProcessChanges"), Reply(true, "processing"));
+
+                MobileSyncService sync = Start();
+                List<object> reply = new List<object>();
+                Assert.True(EndsInTime(delegate { reply = sync.StartInsertSessionWithDomain("com.apple.Calendars", "anchor"); }));
+                Assert.Null(reply);
+                // The acknowledge goes again after the reply that is not done, and not after no reply.
+                Assert.Equal(7, device.Sent(Service).Count);
+                sync.StopMobileSyncService();
+
+                MobileSyncService modify = Start();
+                Assert.True(EndsInTime(delegate { modify.StartModifySessionWithDomain("com.apple.Calendars", "anchor"); }));
+                modify.StopMobileSyncService();
+
+                MobileSyncService delete = Start();
+                Assert.True(EndsInTime(delegate { delete.StartDeleteSessionWithDomain("com.apple.Calendars", "anchor"); }));
             }
         }
 
